@@ -794,16 +794,16 @@ namespace eJudgeController
             {
                 case RecipientKind.AllJudges:
                     // Judge number zero sends the message to every judge.
-                    _owner.SendNotification(0, message, "normal", 0, alert: true);
+                    _owner.SendNotification(0, message, "normal", 0, allowManualDismiss: true);
                     break;
                 case RecipientKind.ScoringJudge:
-                    _owner.SendNotification(recipient.JudgeNo, message, "normal", 0, alert: true);
+                    _owner.SendNotification(recipient.JudgeNo, message, "normal", 0, allowManualDismiss: true);
                     break;
                 case RecipientKind.HeadRef:
-                    _owner.SendNotificationToHeadRef(message, "normal", 0, alert: true);
+                    _owner.SendNotificationToHeadRef(message, "normal", 0, allowManualDismiss: true);
                     break;
                 case RecipientKind.BalkJudge:
-                    _owner.SendNotificationToBalkJudge(message, "normal", 0, alert: true);
+                    _owner.SendNotificationToBalkJudge(message, "normal", 0, allowManualDismiss: true);
                     break;
             }
 

@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -213,8 +214,8 @@ namespace eJudgeController
                     TryTcpConnect(log, "www.google.com", 80);
                     TryTcpConnect(log, "www.google.com", 443);
                     // This uses a literal IP address, so the TCP test does not depend on DNS
-                    // working.
-                    TryTcpConnect(log, "8.8.8.8", 53);
+                    // working; the DnsProbeAddress setting can point it at another server.
+                    TryTcpConnect(log, ConfigurationManager.AppSettings["DnsProbeAddress"] ?? "8.8.8.8", 53);
                     TryTcpConnect(log, NorneViaHost, 443);
 
                     ncsiQueryOk = TryCheckNetworkListManager(log, out ncsiConnectedToInternet);

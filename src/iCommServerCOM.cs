@@ -245,7 +245,7 @@ namespace eJudgeController
         NoNetworkHardware,
         AuthenticatingProxy,
         AppSpecificallyBlocked,
-        CleanEntriesSpecificallyBlocked,
+        NorneViaSpecificallyBlocked,
         NoInternetAtAll
     }
 }
