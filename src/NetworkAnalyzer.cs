@@ -458,11 +458,11 @@ namespace eJudgeController
                 {
                     var iar = client.BeginConnect(host, port, null, null);
                     // WaitOne returns false after DiagTimeoutMs with no answer. A connection
-                    // refused within the timeout signals the handle, but Connected stays false, so
-                    // that case also takes the timeout branch.
+                    // refused within the timeout signals the handle, and EndConnect then throws,
+                    // so it is reported as a failure below rather than as a timeout.
                     bool success = iar.AsyncWaitHandle.WaitOne(DiagTimeoutMs);
                     sw.Stop();
-                    if (success && client.Connected)
+                    if (success)
                     {
                         client.EndConnect(iar);
                         log($"TCP OK: {host}:{port} ({sw.ElapsedMilliseconds}ms)");
