@@ -62,6 +62,32 @@ namespace eJudgeController.Tests
         }
 
         [Fact]
+        public void PanelsPreviewAddsAndEditsAPanel()
+        {
+            Ui.WithModal<PanelListForm>(() => new eJudgeCommAPI().ShowPanelsPreview(), form =>
+            {
+                Ui.Click(form, "btnAdd");
+                PanelDetailForm detail = Application.OpenForms.OfType<PanelDetailForm>().Single();
+                // Every round of All divers is already judged, so nothing is ticked for the new panel.
+                Ui.Click(detail, "btnOk");
+                Assert.Equal("Tick at least one round for this panel to judge.", Ui.Field<Label>(detail, "lblError").Text);
+                ComboBox group = Ui.Field<ComboBox>(detail, "cmbGroup");
+                group.SelectedIndex = group.FindStringExact("GREEN");
+                Ui.Click(detail, "btnOk");
+
+                ListView list = Ui.Field<ListView>(form, "lvPanels");
+                ListViewItem added = list.Items.Cast<ListViewItem>().Single(i => i.SubItems[1].Text == "GREEN");
+                Assert.Equal("Panel A 1-11", added.Text + " " + added.SubItems[2].Text);
+                added.Selected = true;
+                Ui.Click(form, "btnEdit");
+                detail = Application.OpenForms.OfType<PanelDetailForm>().Single();
+                Ui.Field<TextBox>(detail, "txtName").Text = "Panel G";
+                Ui.Click(detail, "btnOk");
+                Assert.Equal("Panel G", list.Items.Cast<ListViewItem>().Single(i => i.SubItems[1].Text == "GREEN").Text);
+            });
+        }
+
+        [Fact]
         public void ConfigureDialogShowsAFailedSaveInTheForm()
         {
             var api = new eJudgeCommAPI();
