@@ -115,11 +115,11 @@ namespace eJudgeController
                 _eventId, _groupId, _eventPin, (int)numJudges.Value, _eventName,
                 chkAutoSubmit.Checked, (int)numAutoSubmitDelay.Value,
                 chkShowSliderValue.Checked, chkShowSubmittedAward.Checked,
-                _pageType, chkKeepTokens.Visible && chkKeepTokens.Checked,
+                _pageType, chkKeepTokens.Checked,
                 _meetGuid, _meetName, _meetStartDate, _meetEndDate,
                 _facilityName, _facilityCity, _facilityState, _govBody, _licenseKey,
                 (int)numHeadRefNo.Value, chkHeadRefScoring.Checked,
-                chkBalkJudge.Visible && chkBalkJudge.Checked);
+                chkBalkJudge.Checked);
 
             _saving = false;
             lblStatus.Visible = false;
