@@ -125,6 +125,10 @@ namespace eJudgeController
             // Unsubscribing here keeps the owner from holding this closed form through its event
             // handlers and calling BeginInvoke on it.
             UnsubscribeFromOwnerEvents();
+            // The status timer is not in the form's components, so it is released here, and a
+            // pending tick cannot reach the closed form's label.
+            _statusTimer.Stop();
+            _statusTimer.Dispose();
         }
 
         // ---- Data loading -------------------------------------------

@@ -269,7 +269,7 @@ namespace eJudgeController
                             // Fallback endpoint for the general check.
                             if (!generalHttpOk)
                                 generalHttpOk |= TryHttpRequest(log, "http://connectivitycheck.gstatic.com/generate_204",
-                                    useDefaultCredentials: false);
+                                    useDefaultCredentials: false, expectedStatus: HttpStatusCode.NoContent);
                         }
                         finally
                         {
@@ -396,7 +396,7 @@ namespace eJudgeController
             return sb.ToString();
         }
 
-        private bool TryHttpRequest(Action<string> log, string url, bool useDefaultCredentials)
+        private bool TryHttpRequest(Action<string> log, string url, bool useDefaultCredentials, HttpStatusCode? expectedStatus = null)
         {
             var sw = Stopwatch.StartNew();
             string credsLabel = useDefaultCredentials ? "[with-creds]" : "[anon]";
@@ -422,7 +422,9 @@ namespace eJudgeController
                 {
                     sw.Stop();
                     log($"HTTP {credsLabel} {url} -> {(int)resp.StatusCode} {resp.StatusCode} ({sw.ElapsedMilliseconds}ms)");
-                    return true;
+                    // A check that expects one status, such as the 204 probe, fails on any other
+                    // answer, since a captive portal or proxy answers it with 200 or a redirect.
+                    return expectedStatus == null || resp.StatusCode == expectedStatus;
                 }
             }
             catch (WebException ex)
@@ -438,8 +440,9 @@ namespace eJudgeController
                 log($"HTTP {credsLabel} {url} -> WebExceptionStatus={ex.Status}, HttpStatus={extra}{socketInfo}, Msg={ex.Message} ({sw.ElapsedMilliseconds}ms)");
                 // Any HTTP response other than 407 proves the request got through, so a 404 or 500
                 // still counts as reachable. A 407 means a proxy refused the request pending
-                // authentication, so it counts as a failure.
-                return respEx != null && respEx.StatusCode != HttpStatusCode.ProxyAuthenticationRequired;
+                // authentication, so it counts as a failure, as does an error for a check that
+                // expects one status.
+                return respEx != null && respEx.StatusCode != HttpStatusCode.ProxyAuthenticationRequired && expectedStatus == null;
             }
             catch (Exception ex)
             {

@@ -334,9 +334,11 @@ namespace eJudgeController
                 try
                 {
                     string hubUrl = _serverBaseUrl.TrimEnd('/') + "/hubs/scoring";
-                    // Each Connect builds a new connection and proxy and replaces the old ones
-                    // without stopping them; Connect is expected to follow Configure so the
-                    // registration carries a valid token.
+                    // Each Connect builds a new connection and proxy and replaces the old ones,
+                    // stopping the old connection first so its handlers no longer raise host
+                    // events; Connect is expected to follow Configure so the registration carries
+                    // a valid token.
+                    _connection?.Stop();
                     _connection = new HubConnection(hubUrl);
                     _hub = _connection.CreateHubProxy("scoringHub");
 

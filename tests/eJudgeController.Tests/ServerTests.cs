@@ -41,8 +41,20 @@ namespace eJudgeController.Tests
         [Fact]
         public void ConnectRegistersWithTheHubAndDisconnectCloses()
         {
-            eJudgeCommAPI api = Server.Configured(Server.NewEventId(), out Recorder events);
+            string eventId = Server.NewEventId();
+            eJudgeCommAPI api = Server.Configured(eventId, out Recorder events);
             Assert.True(api.IsStarted);
+
+            // A second Connect, as a host makes to reconnect after an error, replaces the open
+            // connection, so each push reaches the host once.
+            api.Connect();
+            events.WaitFor("OnConnected");
+            string judge = Server.JudgeLink(api, events, 1);
+            Server.Send(HttpMethod.Get, judge);
+            Assert.Equal($"OnJudgeReturned({eventId}, RED, 1)", events.WaitFor("OnJudge"));
+            Server.Send(HttpMethod.Post, judge + "/leave");
+            Assert.Equal($"OnJudgeLost({eventId}, RED, 1)", events.WaitFor("OnJudge"));
+
             api.Disconnect();
             Assert.Equal("OnDisconnected(Connection closed.)", events.WaitFor("OnDisconnected"));
             Assert.False(api.IsStarted);
