@@ -269,7 +269,7 @@ namespace eJudgeController
                             // Fallback endpoint for the general check.
                             if (!generalHttpOk)
                                 generalHttpOk |= TryHttpRequest(log, "http://connectivitycheck.gstatic.com/generate_204",
-                                    useDefaultCredentials: false, expectedStatus: HttpStatusCode.NoContent);
+                                    useDefaultCredentials: false, expect204: true);
                         }
                         finally
                         {
@@ -396,7 +396,7 @@ namespace eJudgeController
             return sb.ToString();
         }
 
-        private bool TryHttpRequest(Action<string> log, string url, bool useDefaultCredentials, HttpStatusCode? expectedStatus = null)
+        private bool TryHttpRequest(Action<string> log, string url, bool useDefaultCredentials, bool expect204 = false)
         {
             var sw = Stopwatch.StartNew();
             string credsLabel = useDefaultCredentials ? "[with-creds]" : "[anon]";
@@ -422,9 +422,9 @@ namespace eJudgeController
                 {
                     sw.Stop();
                     log($"HTTP {credsLabel} {url} -> {(int)resp.StatusCode} {resp.StatusCode} ({sw.ElapsedMilliseconds}ms)");
-                    // A check that expects one status, such as the 204 probe, fails on any other
-                    // answer, since a captive portal or proxy answers it with 200 or a redirect.
-                    return expectedStatus == null || resp.StatusCode == expectedStatus;
+                    // The generate_204 endpoint must return exactly 204, as in QuickProbe; a portal
+                    // or proxy answering it with 200 or a redirect did not reach the real endpoint.
+                    return !expect204 || resp.StatusCode == HttpStatusCode.NoContent;
                 }
             }
             catch (WebException ex)
@@ -440,9 +440,9 @@ namespace eJudgeController
                 log($"HTTP {credsLabel} {url} -> WebExceptionStatus={ex.Status}, HttpStatus={extra}{socketInfo}, Msg={ex.Message} ({sw.ElapsedMilliseconds}ms)");
                 // Any HTTP response other than 407 proves the request got through, so a 404 or 500
                 // still counts as reachable. A 407 means a proxy refused the request pending
-                // authentication, so it counts as a failure, as does an error for a check that
-                // expects one status.
-                return respEx != null && respEx.StatusCode != HttpStatusCode.ProxyAuthenticationRequired && expectedStatus == null;
+                // authentication, so it counts as a failure, as does any error status from the
+                // generate_204 endpoint.
+                return respEx != null && respEx.StatusCode != HttpStatusCode.ProxyAuthenticationRequired && !expect204;
             }
             catch (Exception ex)
             {
