@@ -52,8 +52,8 @@ namespace eJudgeController
             var groupOptions = new List<GroupOption>();
             // "NONE" is the value for all divers and is offered first unless locked; a locked
             // group can never be chosen here.
-            if (!lockedGroups.Contains("NONE"))
-                groupOptions.Add(new GroupOption { Display = "All divers", Value = "NONE" });
+            if (!lockedGroups.Contains(PanelsApiClient.NoGroupId))
+                groupOptions.Add(new GroupOption { Display = PanelsApiClient.NoGroupDisplay, Value = PanelsApiClient.NoGroupId });
             foreach (var id in groupIds)
             {
                 if (lockedGroups.Contains(id)) continue;
@@ -108,7 +108,7 @@ namespace eJudgeController
             var problems = new List<string>();
             // "NONE" is accepted even when it is locked and left out of the combo, so such a panel
             // gets no banner although its group cannot be selected.
-            bool groupKnown = SameGroup(panel.GroupId, "NONE")
+            bool groupKnown = SameGroup(panel.GroupId, PanelsApiClient.NoGroupId)
                 || groupIds.Any(g => SameGroup(g, panel.GroupId));
             if (!groupKnown)
                 problems.Add("Group " + panel.GroupId + " is no longer available. Choose a group below.");

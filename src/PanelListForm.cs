@@ -101,7 +101,7 @@ namespace eJudgeController
             {
                 _panels.Add(new EditablePanel
                 {
-                    GroupId = string.IsNullOrEmpty(p.GroupId) ? "NONE" : p.GroupId,
+                    GroupId = string.IsNullOrEmpty(p.GroupId) ? PanelsApiClient.NoGroupId : p.GroupId,
                     PanelName = p.PanelName,
                     Rounds = (p.Rounds ?? new List<int>()).Distinct().OrderBy(r => r).ToList(),
                     Judges = (p.Judges ?? new List<JudgeSlotDto>())
@@ -178,13 +178,13 @@ namespace eJudgeController
             _lockedGroups = new HashSet<string>(StringComparer.OrdinalIgnoreCase) { "RED" };
             lblEventValue.Text = "Girls 1 Meter Diving (Preview)";
             lblMeetValue.Text = "Summer Diving Classic";
-            _panels.Add(PreviewPanel("NONE", "Panel A",
+            _panels.Add(PreviewPanel(PanelsApiClient.NoGroupId, "Panel A",
                 new[] { 1, 2, 3, 4, 9, 10, 11 }, "Jane", "Doe", "Mark", "Smith"));
             _panels[0].Judges.Add(new JudgeBuilderEntry
             {
                 JudgeNo = _headRefJudgeNo, FirstName = "Pat", LastName = "Jones"
             });
-            _panels.Add(PreviewPanel("NONE", "Panel B",
+            _panels.Add(PreviewPanel(PanelsApiClient.NoGroupId, "Panel B",
                 new[] { 5, 6, 7, 8 }));
             _panels.Add(PreviewPanel("RED", "Panel A", Enumerable.Range(1, 11).ToArray(),
                 "Ann", "Lee"));
@@ -221,13 +221,13 @@ namespace eJudgeController
 
         private static string GroupDisplay(string groupId)
         {
-            return string.Equals(groupId, "NONE", StringComparison.OrdinalIgnoreCase)
-                ? "All divers" : groupId;
+            return string.Equals(groupId, PanelsApiClient.NoGroupId, StringComparison.OrdinalIgnoreCase)
+                ? PanelsApiClient.NoGroupDisplay : groupId;
         }
 
         private bool IsKnownGroup(string groupId)
         {
-            return string.Equals(groupId, "NONE", StringComparison.OrdinalIgnoreCase)
+            return string.Equals(groupId, PanelsApiClient.NoGroupId, StringComparison.OrdinalIgnoreCase)
                 || _groupIds.Any(g => string.Equals(g, groupId, StringComparison.OrdinalIgnoreCase));
         }
 
@@ -244,7 +244,7 @@ namespace eJudgeController
 
         private int GroupSortIndex(string groupId)
         {
-            if (string.Equals(groupId, "NONE", StringComparison.OrdinalIgnoreCase))
+            if (string.Equals(groupId, PanelsApiClient.NoGroupId, StringComparison.OrdinalIgnoreCase))
             {
                 return -1;
             }
@@ -756,7 +756,7 @@ namespace eJudgeController
             if (_panels.Count == 0)
             {
                 ApiResult<bool> created =
-                    await _api.CreateDefaultPanelAsync(_eventId, "NONE",
+                    await _api.CreateDefaultPanelAsync(_eventId, PanelsApiClient.NoGroupId,
                         _numJudges, _numRounds);
                 if (!created.Success)
                 {

@@ -1013,7 +1013,7 @@ namespace eJudgeController
             if (result.Success) return string.Join(",", result.Value);
             FireError("FetchGroupIdsCsv", result.ErrorMessage);
             // Fallback list used when the server cannot be reached; OnError is still raised.
-            return "RED,GREEN,BLUE,BLACK";
+            return PanelsApiClient.ShortFallbackGroupsCsv;
         }
 
         /// <summary>
@@ -1051,12 +1051,12 @@ namespace eJudgeController
                     // Group ids are compared case-insensitively after trimming, and "NONE" or a
                     // missing group means the panel applies to all divers.
                     var group = (p.GroupId ?? "").Trim().ToUpperInvariant();
-                    if (group == "NONE") group = "";
+                    if (group == PanelsApiClient.NoGroupId) group = "";
                     return new { PanelName = p.PanelName, Group = group, Rounds = p.Rounds ?? new List<int>() };
                 })
                 .OrderBy(x => x.Group, StringComparer.Ordinal)
                 .ThenBy(x => x.Rounds.Count > 0 ? x.Rounds.Min() : int.MaxValue)
-                .Select(x => $"{x.PanelName} ({(x.Group.Length == 0 ? "All divers" : x.Group)}) Rounds: {(x.Rounds.Count > 0 ? JudgePanelBuilder.CollapseRounds(x.Rounds) : "none")}");
+                .Select(x => $"{x.PanelName} ({(x.Group.Length == 0 ? PanelsApiClient.NoGroupDisplay : x.Group)}) Rounds: {(x.Rounds.Count > 0 ? JudgePanelBuilder.CollapseRounds(x.Rounds) : "none")}");
 
             return string.Join("\r\n", allLines);
         }
@@ -1196,7 +1196,7 @@ namespace eJudgeController
             // Panels can't be changed while judges are present -- check each
             // existing panel's group and lock it up front, one call per group.
             var distinctPanelGroups = data.Panels
-                .Select(p => string.IsNullOrEmpty(p.GroupId) ? "NONE" : p.GroupId)
+                .Select(p => string.IsNullOrEmpty(p.GroupId) ? PanelsApiClient.NoGroupId : p.GroupId)
                 .Distinct(StringComparer.OrdinalIgnoreCase);
             foreach (string groupId in distinctPanelGroups)
             {
