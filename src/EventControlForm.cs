@@ -569,8 +569,8 @@ namespace eJudgeController
             // methods.
             for (int judgeNo = 1; judgeNo <= _expectedJudgeCount; judgeNo++)
             {
-                bool isScoring = _headRefIsScoring && _headRefJudgeNo == judgeNo;
-                string display = isScoring ? $"Judge {judgeNo} - Ref" : $"Judge {judgeNo}";
+                bool isScoringRef = _headRefIsScoring && _headRefJudgeNo == judgeNo;
+                string display = isScoringRef ? $"Judge {judgeNo} - Ref" : $"Judge {judgeNo}";
                 cmbRecipient.Items.Add(new RecipientOption
                 {
                     Display = display,

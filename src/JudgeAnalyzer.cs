@@ -34,8 +34,7 @@ namespace eJudgeController
         // Number of scores on one side of the median (rolling view) needed to show a lean.
         private const int MajorityCountThreshold = 12;
         /// <summary>
-        /// A deviation of exactly 1.0 counts as a moderate stray; TallyDeviations uses the literals
-        /// rather than these constants.
+        /// A deviation of exactly 1.0 counts as a moderate stray.
         /// </summary>
         private const double ModerateDeviationThreshold = 1.0;
         private const double SevereDeviationThreshold = 1.5;
@@ -298,9 +297,9 @@ namespace eJudgeController
         // were 1.0 points or more off it (moderate strays) and how many 1.5 points or
         // more (severe strays), each split by direction.
         private (int Above, int Below, int Even, int LaxStray, int TightStray,
-                 int CombinedLaxStray, int CombinedTightStray) TallyDeviations(List<double> deviations)
+                 int SevereLaxStray, int SevereTightStray) TallyDeviations(List<double> deviations)
         {
-            int above = 0, below = 0, even = 0, laxStray = 0, tightStray = 0, combinedLaxStray = 0, combinedTightStray = 0;
+            int above = 0, below = 0, even = 0, laxStray = 0, tightStray = 0, severeLaxStray = 0, severeTightStray = 0;
 
             foreach (double deviation in deviations)
             {
@@ -319,31 +318,31 @@ namespace eJudgeController
 
                 // A deviation of 1.5 counts in both the moderate and severe tallies, so severe
                 // strays are a subset of moderate ones.
-                if (deviation >= 1.0)
+                if (deviation >= ModerateDeviationThreshold)
                 {
                     laxStray++;
                 }
-                else if (deviation <= -1.0)
+                else if (deviation <= -ModerateDeviationThreshold)
                 {
                     tightStray++;
                 }
 
-                if (deviation >= 1.5)
+                if (deviation >= SevereDeviationThreshold)
                 {
-                    combinedLaxStray++;
+                    severeLaxStray++;
                 }
-                else if (deviation <= -1.5)
+                else if (deviation <= -SevereDeviationThreshold)
                 {
-                    combinedTightStray++;
+                    severeTightStray++;
                 }
             }
 
-            return (above, below, even, laxStray, tightStray, combinedLaxStray, combinedTightStray);
+            return (above, below, even, laxStray, tightStray, severeLaxStray, severeTightStray);
         }
 
         // Signed net lean (above minus below), as a percentage of this judge's total dives.
         private double NetLeanPercent((int Above, int Below, int Even, int LaxStray, int TightStray,
-                                       int CombinedLaxStray, int CombinedTightStray) tally, int total)
+                                       int SevereLaxStray, int SevereTightStray) tally, int total)
         {
             // Callers must pass total > 0; scores of +3 above and 1 below out of 20 give +10.
             return 100.0 * (tally.Above - tally.Below) / total;
@@ -358,7 +357,7 @@ namespace eJudgeController
         // shares of the judge's whole record.
         private (int Band, bool LeanByStrayScale) ClassifyJudgeBand(
             (int Above, int Below, int Even, int LaxStray, int TightStray,
-             int CombinedLaxStray, int CombinedTightStray) tally,
+             int SevereLaxStray, int SevereTightStray) tally,
             int total, bool useCountThresholds)
         {
             if (total == 0)
@@ -380,7 +379,7 @@ namespace eJudgeController
                 return (0, false);  // even split
             }
 
-            int severeCount = direction > 0 ? tally.CombinedLaxStray : tally.CombinedTightStray;
+            int severeCount = direction > 0 ? tally.SevereLaxStray : tally.SevereTightStray;
             int moderateCount = direction > 0 ? tally.LaxStray : tally.TightStray;
             int leanCount = direction > 0 ? tally.Above : tally.Below;
 
@@ -504,7 +503,7 @@ namespace eJudgeController
             {
                 case -2:
                 case 2:
-                    int strongStrayCount = band > 0 ? tally.CombinedLaxStray : tally.CombinedTightStray;
+                    int strongStrayCount = band > 0 ? tally.SevereLaxStray : tally.SevereTightStray;
                     reason = string.Format(
                         CultureInfo.InvariantCulture,
                         "a strong enough lean, including {0} scores 1.5 points or more off the median, to show as really {1} ({2})",

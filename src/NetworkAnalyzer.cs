@@ -107,10 +107,9 @@ namespace eJudgeController
 
                 using (var resp = (HttpWebResponse)req.GetResponse())
                 {
-                    int status = (int)resp.StatusCode;
                     // The generate_204 endpoint must return exactly 204. A portal or proxy page
                     // answering with 200 there means the probe did not reach the real endpoint.
-                    return expect204 ? status == 204 : true;
+                    return !expect204 || resp.StatusCode == HttpStatusCode.NoContent;
                 }
             }
             catch (WebException ex)
@@ -230,7 +229,7 @@ namespace eJudgeController
                         ServicePointManager.ServerCertificateValidationCallback = (sender, cert, chain, errors) =>
                         {
                             if (cert != null)
-                                log.Invoke($"TLS cert seen: Subject=[{cert.Subject}] Issuer=[{cert.Issuer}] Errors={errors}");
+                                log($"TLS cert seen: Subject=[{cert.Subject}] Issuer=[{cert.Issuer}] Errors={errors}");
                             return errors == SslPolicyErrors.None;
                         };
 
@@ -246,24 +245,24 @@ namespace eJudgeController
                             // tests for an authenticating proxy.
                             if (!generalHttpOk || !norneViaHttpOk)
                             {
-                                log.Invoke("Anonymous attempt(s) failed — retrying with default credentials (tests authenticating proxy).");
-                                bool gWithCreds = false;
-                                bool cleWithCreds = false;
+                                log("Anonymous attempt(s) failed — retrying with default credentials (tests authenticating proxy).");
+                                bool generalWithCreds = false;
+                                bool norneViaWithCreds = false;
                                 // Only the checks that failed anonymously are retried, which keeps
                                 // successful requests out of the with-credentials comparison.
                                 if (!generalHttpOk)
                                     foreach (var url in httpUrls)
-                                        gWithCreds |= TryHttpRequest(log, url, useDefaultCredentials: true);
+                                        generalWithCreds |= TryHttpRequest(log, url, useDefaultCredentials: true);
                                 if (!norneViaHttpOk)
-                                    cleWithCreds = TryHttpRequest(log, NorneViaUrl, useDefaultCredentials: true);
+                                    norneViaWithCreds = TryHttpRequest(log, NorneViaUrl, useDefaultCredentials: true);
                                 // Suspect an authenticating proxy only when the with-credentials
                                 // retry succeeded where the anonymous attempt had failed. If both
                                 // failed, this stays false and Classify falls through to the other
                                 // causes.
-                                if ((gWithCreds && !generalHttpOk) || (cleWithCreds && !norneViaHttpOk))
+                                if ((generalWithCreds && !generalHttpOk) || (norneViaWithCreds && !norneViaHttpOk))
                                     authProxySuspected = true;
-                                generalHttpOk |= gWithCreds;
-                                norneViaHttpOk |= cleWithCreds;
+                                generalHttpOk |= generalWithCreds;
+                                norneViaHttpOk |= norneViaWithCreds;
                             }
 
                             // Fallback endpoint for the general check.
