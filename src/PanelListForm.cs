@@ -8,7 +8,7 @@ using eJudgeController.Models;
 namespace eJudgeController
 {
     // Builds a working copy of the event's panels entirely in memory from the
-    // GetEventPanels_v2 result, lets the table officer add / edit / delete
+    // FetchEventPanelsAsync result, lets the table officer add / edit / delete
     // panels, and on Save uploads only the groups that actually changed.
     // Nothing is written to the server before Save.
     internal partial class PanelListForm : Form
@@ -82,7 +82,7 @@ namespace eJudgeController
             ClientSize = new Size(ClientSize.Width, bottom + btnSave.Height + _bottomPadding);
         }
 
-        /// Initializes the form from the GetEventPanels_v2 result.
+        /// Initializes the form from the FetchEventPanelsAsync result.
         public void Initialize(PanelsApiClient api, string eventId, string eventName,
             string meetName, int numRounds, int ediveJudgeCount, JudgingConfigDto config,
             List<string> groupIds, List<EventPanelDto> panels, HashSet<string> lockedGroups)
